@@ -76,7 +76,7 @@ namespace DraviBex.SharedLogic.Modules
         /// Returns the highest MaxRating among the tournament's steps. Because the running value
         /// starts at 0, a tournament with no steps, or with only non-positive ratings, yields 0.
         /// </summary>
-        private int GetMaxTournamentRating(string currentTournament)
+        internal int GetMaxTournamentRating(string currentTournament)
         {
             var maxRating = 0;
             foreach (var tournamentStepDef in _sharedLogicCore.Defs.TournamentSteps.Where(x => x.TournamentId == currentTournament))

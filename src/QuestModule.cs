@@ -12,7 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DraviBex.SharedLogic.Defs;
 using DraviBex.SharedLogic.Utils;
-using S;
+using S = DraviBex.SharedLogic;
 
 namespace DraviBex.SharedLogic.Modules
 {
@@ -340,9 +340,10 @@ namespace DraviBex.SharedLogic.Modules
                     case QuestType.WinAfterLose:
                         {
                             // Reads the result stored at the end of the previous ProcessResults
-                            // call, and counts only when that one and this one are both PlayerWin.
+                            // call, and counts only when that one was a Defeat and this one is a
+                            // PlayerWin.
                             EloRatingGameResult lastGameResult = _sharedLogicCore.State.QuestLogicData.LastGameResult;
-                            if (lastGameResult == EloRatingGameResult.PlayerWin && cmd.Result == EloRatingGameResult.PlayerWin)
+                            if (lastGameResult == EloRatingGameResult.Defeat && cmd.Result == EloRatingGameResult.PlayerWin)
                             {
                                 shouldInvoke = IncrementCompletedCounter(_sharedLogicCore.State.QuestState[index]);
                             }
