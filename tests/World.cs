@@ -16,8 +16,9 @@ namespace DraviBex.SharedLogic.Tests
         public static readonly DateTime Now = new DateTime(2026, 1, 1, 12, 0, 0);
 
         /// <summary>
-        /// Tier 1 (e1 and boss1 open), tier 2 behind boss1 with a stage series "cup", tier 3
-        /// behind boss2; every level pays r_level unless a test changes it.
+        /// Tier 1 (e1 and boss1 open), tier 2 behind boss1 with the stage series cup1 and cup3 of
+        /// "cup", tier 3 behind boss2; every level pays r_level, every quest r_quest, and each
+        /// quest given starts in the state.
         /// </summary>
         public static SharedLogicCore Create(params QuestDef[] quests)
         {
@@ -38,10 +39,15 @@ namespace DraviBex.SharedLogic.Tests
                     Level("f1", Campaign2, Pve, Regular, true), Level("f2", Campaign2, Pve, Sabre),
                     Level("f3", Campaign2, Pve, OneTouch), Level("blocked", Campaign2, Pve, Blocked),
                     Level("cup", Campaign2, Pve, Tournament), Level("cup1", Campaign2, Pve, Tournament),
-                    Level("cup2", Campaign2, Pve, Tournament), Level("boss2", Campaign2, CampaignSection.Boss, BossFight),
+                    Level("cup3", Campaign2, Pve, Tournament), Level("boss2", Campaign2, CampaignSection.Boss, BossFight),
                     Level("g1", Campaign3, Pve, Regular, true), Level("boss3", Campaign3, CampaignSection.Boss, BossFight),
+                    Level("act", Campaign1, Act, Regular), Level("dungeon", CampaignTier.Battle, Pve, CampaignEventType.Battle),
                 },
-                Revenues = { new RevenueDef { Id = "r_level", Ingame = 75, Exp = 7, Real = 2, PRating = 30 } },
+                Revenues =
+                {
+                    new RevenueDef { Id = "r_level", Ingame = 75, Exp = 7, Real = 2, PRating = 30 },
+                    new RevenueDef { Id = "r_quest", Real = 1 },
+                },
                 Countries =
                 {
                     new CountryDef { Id = "c1", SecondCountryId = "c3", ThirdCountryId = "c2" },
@@ -68,8 +74,14 @@ namespace DraviBex.SharedLogic.Tests
             {
                 Country = "c1",
                 Levels = { Open("e1"), Open("boss1") },
+                QuestState = quests.Select(x => new QuestState { Id = x.Id }).ToList(),
             };
             return new SharedLogicCore(defs, state);
+        }
+
+        public static QuestDef Quest(string id, QuestType type, QuestClass questClass = QuestClass.Achievement, int amount = 5)
+        {
+            return new QuestDef { Id = id, QuestType = type, QuestClass = questClass, Amount = amount, RevenueId = "r_quest" };
         }
 
         public static CampaignTierDef Tier(CampaignTier tier, string blockerId, string countryId, string name)
