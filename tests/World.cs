@@ -119,6 +119,11 @@ namespace DraviBex.SharedLogic.Tests
             core.Execute(new CommandPvpProcessResults { CurrentLevel = level, Result = result, OpponentHits = opponentHits }, time ?? Now);
         }
 
+        public static int Completed(this SharedLogicCore core, string questId)
+        {
+            return core.State.QuestState.First(x => x.Id == questId).Completed;
+        }
+
         public static List<string> OpenLevels(this SharedLogicCore core)
         {
             return core.State.Levels.Where(x => !x.IsLocked).Select(x => x.Id).ToList();
