@@ -12,12 +12,6 @@ namespace DraviBex.SharedLogic.Tests
 {
     public class CampaignTests
     {
-        private static void OwnPerk(SharedLogicCore core, PerkType type, float value)
-        {
-            core.Defs.Perks.Add(new PerkDef { Id = type.ToString(), Type = type, Value = value });
-            core.State.Perks.Add(type.ToString());
-        }
-
         [Theory]
         [InlineData(Win, 0, 0f, 85, 7, 20)]
         [InlineData(Win, 0, 1.5f, 90, 7, 20)]
@@ -29,7 +23,7 @@ namespace DraviBex.SharedLogic.Tests
             var core = World.Create();
             if (flawlessPerk > 0)
             {
-                OwnPerk(core, PerkType.FlawlessVictoryBonus, flawlessPerk);
+                core.OwnPerk(PerkType.FlawlessVictoryBonus, flawlessPerk);
             }
 
             core.Play("e1", result, opponentHits);
@@ -133,8 +127,8 @@ namespace DraviBex.SharedLogic.Tests
         public void PvpMatchGivesRevenueThroughQuestsAndMovesPvpSkill()
         {
             var core = World.Create();
-            OwnPerk(core, PerkType.AmountPvpRatingPerWin, 1.25f);
-            OwnPerk(core, PerkType.PercentMoneyAfterSpar, 5f);
+            core.OwnPerk(PerkType.AmountPvpRatingPerWin, 1.25f);
+            core.OwnPerk(PerkType.PercentMoneyAfterSpar, 5f);
 
             core.Play("mp", Win);
 

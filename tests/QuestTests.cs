@@ -206,8 +206,7 @@ namespace DraviBex.SharedLogic.Tests
         public void GivenRevenueReachesEveryModuleAndDailyRewardsAddThePerkRating()
         {
             var core = Create(Quest("daily", Wins, QuestClass.Daily));
-            core.Defs.Perks.Add(new PerkDef { Id = "emerald", Type = PerkType.PvpCompTPGain, Value = 2.7f });
-            core.State.Perks.Add("emerald");
+            core.OwnPerk(PerkType.PvpCompTPGain, 2.7f);
             var raised = new List<string>();
             core.Context.QuestModule.OnPropertyOwned += raised.Add;
             core.Context.QuestModule.OnLockerUnlocked += raised.Add;

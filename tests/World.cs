@@ -119,6 +119,12 @@ namespace DraviBex.SharedLogic.Tests
             core.Execute(new CommandPvpProcessResults { CurrentLevel = level, Result = result, OpponentHits = opponentHits }, time ?? Now);
         }
 
+        public static void OwnPerk(this SharedLogicCore core, PerkType type, float value)
+        {
+            core.Defs.Perks.Add(new PerkDef { Id = type.ToString(), Type = type, Value = value });
+            core.State.Perks.Add(type.ToString());
+        }
+
         public static int Completed(this SharedLogicCore core, string questId)
         {
             return core.State.QuestState.First(x => x.Id == questId).Completed;
