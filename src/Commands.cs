@@ -1,6 +1,8 @@
 /*
  * Commands the game hands to SharedLogicCore.Execute.
  */
+using System.Collections.Generic;
+
 namespace DraviBex.SharedLogic
 {
     public class CommandPvpProcessResults
@@ -27,5 +29,62 @@ namespace DraviBex.SharedLogic
     {
         public CampaignTier Tier;
         public int Step;
+    }
+
+    public class CommandRefreshEvents
+    {
+    }
+
+    public class CommandRegisterBattleAction
+    {
+        public string CurrentLevel;
+        public BattleActionType Action;
+        public bool IsFirst;
+    }
+
+    public class CommandRegisterBlock
+    {
+        public string CurrentLevel;
+    }
+
+    public class CommandSuperFastAttack
+    {
+    }
+
+    public class CommandNonStopAttack
+    {
+    }
+
+    public class CommandInviteFriendToClub
+    {
+    }
+
+    public class CommandCheckClubFriendsCount
+    {
+        public int FriendCount;
+    }
+
+    public class CommandCompleteQuestUseFocus
+    {
+    }
+
+    public class CommandChangeCustomization
+    {
+        public List<CustomizationPartState> Customization = new List<CustomizationPartState>();
+    }
+
+    public class CommandGetQuestRevenue
+    {
+        public string QuestId;
+    }
+
+    public class CommandIncreaseCompletedNumber
+    {
+        public string QuestId;
+        public int Delta;
+    }
+
+    public class CommandDebugRerollQuests
+    {
     }
 }

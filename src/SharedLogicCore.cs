@@ -47,5 +47,66 @@ namespace DraviBex.SharedLogic
         {
             Context.CampaignModule.SetEventTypePlayed(cmd);
         }
+
+        public void Execute(CommandRefreshEvents cmd, DateTime timestamp)
+        {
+            Context.CampaignModule.RefreshEvents(timestamp);
+        }
+
+        public void Execute(CommandRegisterBattleAction cmd, DateTime timestamp)
+        {
+            Context.QuestModule.RegisterBattleAction(cmd.CurrentLevel, cmd.Action, cmd.IsFirst, timestamp);
+        }
+
+        public void Execute(CommandRegisterBlock cmd, DateTime timestamp)
+        {
+            Context.QuestModule.RegisterBlock(cmd.CurrentLevel, timestamp);
+        }
+
+        public void Execute(CommandSuperFastAttack cmd, DateTime timestamp)
+        {
+            Context.QuestModule.OnSuperFastAttack(timestamp);
+        }
+
+        public void Execute(CommandNonStopAttack cmd, DateTime timestamp)
+        {
+            Context.QuestModule.RegisterQuestNonStopAttack(timestamp);
+        }
+
+        public void Execute(CommandInviteFriendToClub cmd, DateTime timestamp)
+        {
+            Context.QuestModule.OnInviteFriendToClub(timestamp);
+        }
+
+        public void Execute(CommandCheckClubFriendsCount cmd, DateTime timestamp)
+        {
+            Context.QuestModule.CheckClubFriendsCount(cmd.FriendCount, timestamp);
+        }
+
+        public void Execute(CommandCompleteQuestUseFocus cmd, DateTime timestamp)
+        {
+            Context.QuestModule.OnCompleteQuestUseFocus(timestamp);
+        }
+
+        public void Execute(CommandChangeCustomization cmd, DateTime timestamp)
+        {
+            State.Customization = cmd.Customization;
+            Context.QuestModule.OnChangeCustomization(timestamp);
+        }
+
+        public void Execute(CommandGetQuestRevenue cmd, DateTime timestamp)
+        {
+            Context.QuestModule.GetQuestRevenue(cmd.QuestId, timestamp);
+        }
+
+        public void Execute(CommandIncreaseCompletedNumber cmd)
+        {
+            Context.QuestModule.IncreaseCompletedNumber(cmd.QuestId, cmd.Delta);
+        }
+
+        public void Execute(CommandDebugRerollQuests cmd, DateTime timestamp)
+        {
+            Context.QuestModule.DebugRerollQuests(timestamp);
+        }
     }
 }

@@ -205,7 +205,7 @@ namespace DraviBex.SharedLogic.Tests
             core.State.CampaignEventWeights.Add(new CampaignEventWeight { EventType = CampaignEventType.OneTouch, Weight = 0.9f });
             core.State.CampaignEventWeights.Add(new CampaignEventWeight { EventType = CampaignEventType.Tournament, Weight = 0.8f });
 
-            core.Context.CampaignModule.RefreshEvents(World.Now);
+            core.Execute(new CommandRefreshEvents(), World.Now);
 
             Assert.Equal(new[] { "e1", "boss1", "cup", "f3" }, core.OpenLevels());
             Assert.Equal(("f1", "f2"), (core.Saved("cup").OldId, core.Saved("f3").OldId));

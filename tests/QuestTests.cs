@@ -72,11 +72,10 @@ namespace DraviBex.SharedLogic.Tests
             core.Defs.Quests[0].BattleActionFamily = 1;
             core.Defs.ActionDefs.Add(new BattleActionDef { Type = BattleActionType.Attack, Family = 1 });
             core.Defs.ActionDefs.Add(new BattleActionDef { Type = BattleActionType.Parry, Family = 2 });
-            var quests = core.Context.QuestModule;
 
-            quests.RegisterBattleAction("e1", BattleActionType.Attack, true, Now);
-            quests.RegisterBattleAction("e1", BattleActionType.Parry, false, Now);
-            quests.RegisterBlock("e1", Now);
+            core.Execute(new CommandRegisterBattleAction { CurrentLevel = "e1", Action = BattleActionType.Attack, IsFirst = true }, Now);
+            core.Execute(new CommandRegisterBattleAction { CurrentLevel = "e1", Action = BattleActionType.Parry }, Now);
+            core.Execute(new CommandRegisterBlock { CurrentLevel = "e1" }, Now);
 
             Assert.Equal(new[] { 1, 1, 1, 1, 0 }, core.State.QuestState.Select(x => x.Completed));
             Assert.Equal(BattleActionType.Parry, core.State.QuestLogicData.LastUsedAction);
@@ -87,13 +86,12 @@ namespace DraviBex.SharedLogic.Tests
         {
             var core = Create(Quest("fast", DoSuperFastAttack), Quest("nonStop", PerformNonStopAttacks), Quest("invite", GetNewClubMate),
                 Quest("focus", QuestWithFocusCompleted), Quest("club5", ClubReachCount, amount: 5), Quest("club6", ClubReachCount, amount: 6), Quest("wins", Wins));
-            var quests = core.Context.QuestModule;
 
-            quests.OnSuperFastAttack(Now);
-            quests.RegisterQuestNonStopAttack(Now);
-            quests.OnInviteFriendToClub(Now);
-            quests.OnCompleteQuestUseFocus(Now);
-            quests.CheckClubFriendsCount(5, Now);
+            core.Execute(new CommandSuperFastAttack(), Now);
+            core.Execute(new CommandNonStopAttack(), Now);
+            core.Execute(new CommandInviteFriendToClub(), Now);
+            core.Execute(new CommandCompleteQuestUseFocus(), Now);
+            core.Execute(new CommandCheckClubFriendsCount { FriendCount = 5 }, Now);
 
             Assert.Equal(new[] { 1, 1, 1, 1, 1, 0, 0 }, core.State.QuestState.Select(x => x.Completed));
         }
@@ -103,14 +101,11 @@ namespace DraviBex.SharedLogic.Tests
         {
             var core = Create(Quest("custom", ChangeCustomization), Quest("fraction", ChangeFractionColors));
             core.Defs.CustomizationDefs.AddRange(new[] { 22, 22, 22, 5, 22 }.Select((group, i) => new CustomizationDef { Id = "p" + i, GroupId = group }));
-            var worn = core.State.Customization;
-            worn.AddRange(new[] { "p0", "p1", "p2" }.Select(id => new CustomizationPartState { Id = id }));
+            var parts = new[] { "p3", "p0", "p1", "p2", "p4" }.Select(id => new CustomizationPartState { Id = id }).ToList();
 
-            core.Context.QuestModule.OnChangeCustomization(Now);
-            worn.Insert(0, new CustomizationPartState { Id = "p3" });
-            core.Context.QuestModule.OnChangeCustomization(Now);
-            worn.Add(new CustomizationPartState { Id = "p4" });
-            core.Context.QuestModule.OnChangeCustomization(Now);
+            core.Execute(new CommandChangeCustomization { Customization = parts.GetRange(1, 3) }, Now);
+            core.Execute(new CommandChangeCustomization { Customization = parts.GetRange(0, 4) }, Now);
+            core.Execute(new CommandChangeCustomization { Customization = parts }, Now);
 
             Assert.Equal((2, 1), (core.Completed("custom"), core.Completed("fraction")));
         }
@@ -171,9 +166,9 @@ namespace DraviBex.SharedLogic.Tests
             var quests = core.Context.QuestModule;
 
             Assert.Throws<Exception>(() => quests.CompleteQuest("invite", Now));
-            quests.OnSuperFastAttack(Now.AddHours(4).AddMinutes(-1));
+            core.Execute(new CommandSuperFastAttack(), Now.AddHours(4).AddMinutes(-1));
             Assert.False(core.State.QuestState[0].CompleteRegistred);
-            quests.OnInviteFriendToClub(Now.AddHours(4));
+            core.Execute(new CommandInviteFriendToClub(), Now.AddHours(4));
             Assert.True(core.State.QuestState[0].CompleteRegistred);
             quests.CompleteQuest("fast", Now.AddHours(5));
 
@@ -190,16 +185,15 @@ namespace DraviBex.SharedLogic.Tests
             core.State.QuestState[0].Completed = 12;
             var completed = new List<string>();
             core.Context.QuestModule.OnQuestCompleted += def => completed.Add(def.Id);
-            var quests = core.Context.QuestModule;
 
-            quests.GetQuestRevenue("main", Now);
-            quests.GetQuestRevenue("plain", Now);
-            quests.GetQuestRevenue("plain", Now);
+            core.Execute(new CommandGetQuestRevenue { QuestId = "main" }, Now);
+            core.Execute(new CommandGetQuestRevenue { QuestId = "plain" }, Now);
+            core.Execute(new CommandGetQuestRevenue { QuestId = "plain" }, Now);
 
             Assert.Equal(new[] { "next", "plain", "broken" }, core.State.QuestState.Select(x => x.Id));
             Assert.Equal((2, 50, 1), (core.Completed("next"), core.State.Ingame, core.State.Real));
             Assert.Equal(new[] { "next" }, completed);
-            Assert.Throws<Exception>(() => quests.GetQuestRevenue("broken", Now));
+            Assert.Throws<Exception>(() => core.Execute(new CommandGetQuestRevenue { QuestId = "broken" }, Now));
         }
 
         [Fact]
@@ -212,7 +206,7 @@ namespace DraviBex.SharedLogic.Tests
             core.Context.QuestModule.OnLockerUnlocked += raised.Add;
 
             core.Context.QuestModule.GiveRevenue(new RevenueDef { Ingame = 5, Real = 1, Exp = 10, PRating = 3, PropertyId = "sword", LockerId = "armoury" }, Now);
-            core.Context.QuestModule.GetQuestRevenue("daily", Now);
+            core.Execute(new CommandGetQuestRevenue { QuestId = "daily" }, Now);
 
             Assert.Equal((5, 2, 10, 3 + 2), (core.State.Ingame, core.State.Real, core.State.Exp, core.State.TournamentRating));
             Assert.Equal(new[] { "sword", "armoury" }, raised);
@@ -233,11 +227,11 @@ namespace DraviBex.SharedLogic.Tests
             Assert.Equal(new[] { "achievement", "other", "event" }, core.State.QuestState.Select(x => x.Id));
             Assert.Equal(Now.Ticks, core.State.QuestState[1].Timestamp);
 
-            quests.DebugRerollQuests(Now);
+            core.Execute(new CommandDebugRerollQuests(), Now);
             Assert.Equal(new[] { "other", "daily" }, news);
             Assert.Equal(Now.AddHours(-4).Ticks, core.State.QuestState[1].Timestamp);
 
-            quests.IncreaseCompletedNumber("achievement", 5);
+            core.Execute(new CommandIncreaseCompletedNumber { QuestId = "achievement", Delta = 5 });
             Assert.Equal(5, core.Completed("achievement"));
             Assert.False(core.State.QuestState[0].CompleteRegistred);
             Assert.Equal(new[] { "achievement" }, quests.AchievementStates.Select(x => x.Id));
