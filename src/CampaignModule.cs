@@ -192,7 +192,8 @@ namespace DraviBex.SharedLogic.Modules
             var revenue = GetRevenue(cmd.Result, cmd.CurrentLevel);
 
             // PvP wins hand the whole revenue to QuestModule instead of crediting it directly. The
-            // perk value for money after a spar is added as ingame money, truncated to an integer.
+            // money-after-spar perk adds its share of the revenue's ingame money, truncated: 75 ×
+            // 0.2 gives 15.
             if (levelDef.CampaignSection == S.CampaignSection.Mp && cmd.Result == S.EloRatingGameResult.Win)
             {
                 _sharedLogicCore.Context.QuestModule.GiveRevenue(revenue, timestamp);
@@ -200,7 +201,7 @@ namespace DraviBex.SharedLogic.Modules
                 var bonusPercent = _sharedLogicCore.Context.PerkModule.GetPercCoeff(S.PerkType.PercentMoneyAfterSpar);
                 if (bonusPercent != null)
                 {
-                    _sharedLogicCore.Context.MoneyModule.AddIngame((int)bonusPercent.Value);
+                    _sharedLogicCore.Context.MoneyModule.AddIngame((int)(revenue.Ingame * bonusPercent.Value));
                 }
             }
             else

@@ -1,6 +1,6 @@
 /*
  * Keeps per-quest progress counters in the shared state's quest list and finishes quests once a
- * counter exactly equals its def's Amount and the quest is out of its four-hour cooldown. Counting
+ * counter reaches its def's Amount and the quest is out of its four-hour cooldown. Counting
  * starts either from events of other modules, subscribed in the constructor, or from internal
  * calls with a command time; every path ends in CheckCompletion. Completing a daily quest swaps it
  * for a random unused daily def at the same list position, while event quests are removed. Rewards
@@ -487,10 +487,7 @@ namespace DraviBex.SharedLogic.Modules
                 {
                     continue;
                 }
-                // Needs an exact match: a counter that passed Amount without being checked at that
-                // moment is not finished here, though CompleteQuest itself accepts any count at or
-                // above Amount.
-                if (quest.Completed == questDef.Amount)
+                if (quest.Completed >= questDef.Amount)
                 {
                     CompleteQuest(questDef.Id, time);
                 }
@@ -755,13 +752,22 @@ namespace DraviBex.SharedLogic.Modules
         }
 
         /// <summary>
-        /// Each call adds one to every ClubReachCount quest whose Amount is at or below
-        /// friendCount; for example, with 5 friends a quest of Amount 5 gains one per call, and one
-        /// of Amount 6 does not.
+        /// Sets friendCount as the counter of every ClubReachCount quest whose Amount is at or
+        /// below it; for example, with 5 friends a quest of Amount 5 reaches 5, and one of Amount
+        /// 6 is left as it was.
         /// </summary>
         internal void CheckClubFriendsCount(int friendCount, DateTime dateTime)
         {
-            IncrementCompletedCounter((questDef) => questDef.QuestType == QuestType.ClubReachCount && questDef.Amount <= friendCount, dateTime);
+            foreach (QuestState questState in _sharedLogicCore.State.QuestState)
+            {
+                QuestDef questDef = _sharedLogicCore.Defs.Quests.First(x => x.Id == questState.Id);
+                if (questDef.QuestType == QuestType.ClubReachCount && questDef.Amount <= friendCount)
+                {
+                    questState.Completed = friendCount;
+                    OnQuestCompletedIncrement.Invoke(questState.Id, questState.Completed);
+                }
+            }
+            CheckCompletion(dateTime);
         }
 
         /// <summary>

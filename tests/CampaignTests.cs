@@ -128,11 +128,11 @@ namespace DraviBex.SharedLogic.Tests
         {
             var core = World.Create();
             core.OwnPerk(PerkType.AmountPvpRatingPerWin, 1.25f);
-            core.OwnPerk(PerkType.PercentMoneyAfterSpar, 5f);
+            core.OwnPerk(PerkType.PercentMoneyAfterSpar, 0.2f);
 
             core.Play("mp", Win);
 
-            Assert.Equal((80, 7, 2, 37), (core.State.Ingame, core.State.Exp, core.State.Real, core.State.TournamentRating));
+            Assert.Equal((90, 7, 2, 37), (core.State.Ingame, core.State.Exp, core.State.Real, core.State.TournamentRating));
             Assert.Equal((1, 0), (core.State.WinsPvp, core.State.WinsPve));
             Assert.Equal(4f, core.State.PvpSkillPoints);
 
@@ -143,7 +143,7 @@ namespace DraviBex.SharedLogic.Tests
             core.State.PvpSkillPoints = 1f;
             core.Play("mp", Defeat);
             Assert.Equal(0f, core.State.PvpSkillPoints);
-            Assert.Equal(80 + 80 + 15, core.State.Ingame);
+            Assert.Equal(90 + 90 + 15, core.State.Ingame);
         }
 
         [Fact]

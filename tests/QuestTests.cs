@@ -93,7 +93,8 @@ namespace DraviBex.SharedLogic.Tests
             core.Execute(new CommandCompleteQuestUseFocus(), Now);
             core.Execute(new CommandCheckClubFriendsCount { FriendCount = 5 }, Now);
 
-            Assert.Equal(new[] { 1, 1, 1, 1, 1, 0, 0 }, core.State.QuestState.Select(x => x.Completed));
+            Assert.Equal(new[] { 1, 1, 1, 1, 5, 0, 0 }, core.State.QuestState.Select(x => x.Completed));
+            Assert.True(core.State.QuestState[4].CompleteRegistred);
         }
 
         [Fact]
@@ -167,6 +168,7 @@ namespace DraviBex.SharedLogic.Tests
 
             Assert.Throws<Exception>(() => quests.CompleteQuest("invite", Now));
             core.Execute(new CommandSuperFastAttack(), Now.AddHours(4).AddMinutes(-1));
+            core.Execute(new CommandSuperFastAttack(), Now.AddHours(4).AddMinutes(-1));
             Assert.False(core.State.QuestState[0].CompleteRegistred);
             core.Execute(new CommandInviteFriendToClub(), Now.AddHours(4));
             Assert.True(core.State.QuestState[0].CompleteRegistred);
@@ -192,7 +194,7 @@ namespace DraviBex.SharedLogic.Tests
 
             Assert.Equal(new[] { "next", "plain", "broken" }, core.State.QuestState.Select(x => x.Id));
             Assert.Equal((2, 50, 1), (core.Completed("next"), core.State.Ingame, core.State.Real));
-            Assert.Equal(new[] { "next" }, completed);
+            Assert.Equal(new[] { "next", "main" }, completed);
             Assert.Throws<Exception>(() => core.Execute(new CommandGetQuestRevenue { QuestId = "broken" }, Now));
         }
 
