@@ -552,11 +552,11 @@ namespace DraviBex.SharedLogic.Modules
                 }
 
                 var allStates = LevelStates;
-                var currentTierLocked = allStates.Where(x => !x.IsLocked && currentTierDefs.Any(d => d.Id == x.Id)).ToArray();
+                var currentTierAvailable = allStates.Where(x => !x.IsLocked && currentTierDefs.Any(d => d.Id == x.Id)).ToArray();
 
                 // Every pass recomputes the unlocked count from LevelStates, so the event added in
                 // the previous pass is included.
-                if (currentTierLocked.Length >= tierDef.MaxEvents)
+                if (currentTierAvailable.Length >= tierDef.MaxEvents)
                 {
                     return;
                 }
@@ -807,12 +807,12 @@ namespace DraviBex.SharedLogic.Modules
         {
             var inState = _sharedLogicCore.State.Levels;
 
-            var inMykonosState = inState
+            var existingState = inState
                 .FirstOrDefault(x => x.Id == state.Id);
 
-            if (inMykonosState != null)
+            if (existingState != null)
             {
-                inState.Remove(inMykonosState);
+                inState.Remove(existingState);
             }
 
             inState.Insert(index, state);
@@ -1047,13 +1047,13 @@ namespace DraviBex.SharedLogic.Modules
             }
             else if (def == _sharedLogicCore.Defs.LevelTiers[1])
             {
-                var _country = _sharedLogicCore.Defs.Countries.First(x => x.Id == _sharedLogicCore.State.Country);
-                countryId = _country.SecondCountryId;
+                var country = _sharedLogicCore.Defs.Countries.First(x => x.Id == _sharedLogicCore.State.Country);
+                countryId = country.SecondCountryId;
             }
             else if (def == _sharedLogicCore.Defs.LevelTiers[2])
             {
-                var _country = _sharedLogicCore.Defs.Countries.First(x => x.Id == _sharedLogicCore.State.Country);
-                countryId = _country.ThirdCountryId;
+                var country = _sharedLogicCore.Defs.Countries.First(x => x.Id == _sharedLogicCore.State.Country);
+                countryId = country.ThirdCountryId;
             }
             else
             {

@@ -104,35 +104,35 @@ namespace DraviBex.SharedLogic.Modules
         /// <summary>
         /// Counts only when some weapon tied to the unlocked locker has its property already owned.
         /// </summary>
-        private void OnEventLockerUnlocked(string s)
+        private void OnEventLockerUnlocked(string lockerId)
         {
             IncrementCompletedCounter(def => def.QuestType == QuestType.BuyKnightEquipment 
-                && _sharedLogicCore.Defs.WeaponDefs.Any(x => x.LockerId == s && _sharedLogicCore.Context.PropertyModule.IsPropertyOwned(x.PropertyId)), AchievementDefaultTimestamp);
+                && _sharedLogicCore.Defs.WeaponDefs.Any(x => x.LockerId == lockerId && _sharedLogicCore.Context.PropertyModule.IsPropertyOwned(x.PropertyId)), AchievementDefaultTimestamp);
         }
 
         /// <summary>
         /// One call can count both quest types if the property belongs to a weapon and also to a
         /// banner.
         /// </summary>
-        private void OnGotProperty(string s)
+        private void OnGotProperty(string propertyId)
         {
-            IncrementCompletedCounter(def => def.QuestType == QuestType.BuyKnightEquipment && _sharedLogicCore.Defs.WeaponDefs.Any(x => x.PropertyId == s), AchievementDefaultTimestamp);
-            IncrementCompletedCounter(def => def.QuestType == QuestType.BuyStandard && _sharedLogicCore.Defs.Banners.Any(x => x.PropertyId == s), AchievementDefaultTimestamp);
+            IncrementCompletedCounter(def => def.QuestType == QuestType.BuyKnightEquipment && _sharedLogicCore.Defs.WeaponDefs.Any(x => x.PropertyId == propertyId), AchievementDefaultTimestamp);
+            IncrementCompletedCounter(def => def.QuestType == QuestType.BuyStandard && _sharedLogicCore.Defs.Banners.Any(x => x.PropertyId == propertyId), AchievementDefaultTimestamp);
         }
 
         /// <summary>
         /// The bool argument is not used; any purchase of a property that belongs to a
         /// customization color counts.
         /// </summary>
-        private void OnBuyProperty(string s, bool b)
+        private void OnBuyProperty(string propertyId, bool isReal)
         {
             IncrementCompletedCounter(def => def.QuestType ==
                                              QuestType.UnlockColorCount &&
-                                             _sharedLogicCore.Defs.CustomizationColors.Any(x => x.PropertyId == s),
+                                             _sharedLogicCore.Defs.CustomizationColors.Any(x => x.PropertyId == propertyId),
                 AchievementDefaultTimestamp);
         }
 
-        private void OnMissionCompleted(string s)
+        private void OnMissionCompleted(string missionId)
         {
             IncrementCompletedCounter(QuestType.ClubTaskCount, AchievementDefaultTimestamp);
         }
@@ -659,10 +659,10 @@ namespace DraviBex.SharedLogic.Modules
                 // For daily quests, the perk coefficient is cast to int before it is added as
                 // tournament rating, so 2.7 adds 2, and nothing is added when the perk returns
                 // null.
-                float? emeraldCoeff = _sharedLogicCore.Context.PerkModule.GetPercCoeff(PerkType.PvpCompTPGain);
-                if (emeraldCoeff != null)
+                float? bonusCoeff = _sharedLogicCore.Context.PerkModule.GetPercCoeff(PerkType.PvpCompTPGain);
+                if (bonusCoeff != null)
                 {
-                    _sharedLogicCore.Context.PvpModule.AddTournamentRating((int)emeraldCoeff.Value, dateTime);
+                    _sharedLogicCore.Context.PvpModule.AddTournamentRating((int)bonusCoeff.Value, dateTime);
                 }
             }
         }
