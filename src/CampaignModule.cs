@@ -209,14 +209,11 @@ namespace DraviBex.SharedLogic.Modules
                 // This branch covers every result except a PvP win, including PvP draws and
                 // defeats. Experience and money are credited directly, and the flawless bonus is
                 // non-zero only for qualifying wins.
-                var deltaIngame = 0;
-                var deltaExp = 0;
+                expModule.AddExperience(revenue.Exp, timestamp);
 
-                expModule.AddExperience(revenue.Exp + deltaExp, timestamp);
+                var flawlessAddition = GetFlawlessVictoryRevenueBonus(levelDef, cmd.Result, cmd.OpponentPoints, cmd.OpponentHits);
 
-                var flawlessAddition = GetFlawlessVictoryRevenueBonus(levelDef, cmd.Result, cmd.OpponentHits, cmd.OpponentPoints);
-
-                moneyModule.AddIngame(revenue.Ingame + deltaIngame + flawlessAddition);
+                moneyModule.AddIngame(revenue.Ingame + flawlessAddition);
                 moneyModule.AddReal(revenue.Real);
             }
 
@@ -750,9 +747,9 @@ namespace DraviBex.SharedLogic.Modules
             {
                 // Draws keep half of ingame money, experience and rating, rounded, so 75 becomes
                 // 38 under LordaraMathf.RoundToInt's rounding.
-                resultingRevenue.Ingame = LordaraMathf.RoundToInt(resultingRevenue.Ingame * 0.5f);
-                resultingRevenue.Exp = LordaraMathf.RoundToInt(resultingRevenue.Exp * 0.5f);
-                resultingRevenue.PRating = LordaraMathf.RoundToInt(resultingRevenue.PRating * 0.5f);
+                resultingRevenue.Ingame = LordaraMathf.RoundToInt(resultingRevenue.Ingame * DrawRevenueCoeff);
+                resultingRevenue.Exp = LordaraMathf.RoundToInt(resultingRevenue.Exp * DrawRevenueCoeff);
+                resultingRevenue.PRating = LordaraMathf.RoundToInt(resultingRevenue.PRating * DrawRevenueCoeff);
             }
 
             // For Mp levels, the rating is multiplied by the perk coefficient and truncated: 30 ×

@@ -56,8 +56,7 @@ namespace DraviBex.SharedLogic.Modules
         {
             get
             {
-                List<QuestState> questState = _sharedLogicCore.State.QuestState;
-                return questState.Where((state => _sharedLogicCore.Defs.Quests.First(def => def.Id == state.Id).QuestClass == QuestClass.Achievement)).ToList();
+                return _sharedLogicCore.State.QuestState.Where(state => _sharedLogicCore.Defs.Quests.First(def => def.Id == state.Id).QuestClass == QuestClass.Achievement).ToList();
             }
         }
 
